@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 namespace Pelmerel.Connect.Product.Installer {
-    public delegate void KeySubmittedEvent( Key key );
-
     /// <summary>
     /// Interaction logic for KeyEntryControl.xaml
     /// </summary>
