@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using Pelmerel.Connect.Product.Installer;
 using Pelmerel.Connect.Product.Installer.Properties;
 using Xunit;
 
