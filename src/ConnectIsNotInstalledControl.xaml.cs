@@ -37,7 +37,7 @@ namespace Pelmerel.Connect.Product.Installer
             InstallFolder.Content = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Pelmerel", "Pelmerel App");
         }
 
-        private void  Button_Click( object sender, RoutedEventArgs e )
+        private async void  Button_Click( object sender, RoutedEventArgs e )
         {
             AnalyticsClient.Current.BeginScreenView("installer.installing");
             InstallPanel.Visibility = Visibility.Visible;
@@ -45,7 +45,18 @@ namespace Pelmerel.Connect.Product.Installer
             InstallButton.IsEnabled = false;
             InstallFolder.IsEnabled = false;
             BrowseButton.IsEnabled = false;
-            DownloadSetup();
+            try {
+                await DownloadSetup();
+            }
+            catch ( Exception ex ) {
+                // Show why the download or the setup's start failed and let the user try again
+                MessageBox.Show( ex.Message );
+                InstallPanel.Visibility = Visibility.Hidden;
+                SettingsPanel.Visibility = Visibility.Visible;
+                InstallButton.IsEnabled = true;
+                InstallFolder.IsEnabled = true;
+                BrowseButton.IsEnabled = true;
+            }
         }
 
         private async Task DownloadSetup()
@@ -55,6 +66,8 @@ namespace Pelmerel.Connect.Product.Installer
                 using ( HttpResponseMessage response = await client.GetAsync( "https://www.vendor.example/vendor_connect_sm.exe", HttpCompletionOption.ResponseHeadersRead ) ) {
                     response.EnsureSuccessStatusCode();
                     long contentLength = response.Content.Headers.ContentLength ?? 0;
+                    // Without a Content-Length the share received is unknown, so the bar only shows activity
+                    DownloadProgress.IsIndeterminate = contentLength == 0;
                     string fileToWriteTo = Path.GetTempFileName();
 
                     using ( Stream streamToWriteTo = File.Open( fileToWriteTo, FileMode.Create ) ) {
@@ -66,7 +79,7 @@ namespace Pelmerel.Connect.Product.Installer
                                 totalBytesReceived += cnt;
                                 var progressValue = (int)( totalBytesReceived * 1d * DownloadProgress.ActualWidth / contentLength );
 
-                                if ( Math.Abs(DownloadProgress.Value - progressValue) > 1) {
+                                if ( contentLength > 0 && Math.Abs(DownloadProgress.Value - progressValue) > 1) {
                                     DownloadProgress.Value = progressValue;
                                 }
 

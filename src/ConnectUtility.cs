@@ -20,8 +20,11 @@ namespace Pelmerel.Connect.Product.Installer {
         }
 
         private static bool UninstallKeyExists( RegistryKey baseKey ) {
-            return baseKey.OpenSubKey(
-                $"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{ConnectGuid}_is1" ) != null;
+            using ( baseKey )
+            using ( RegistryKey uninstallKey = baseKey.OpenSubKey(
+                $"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{ConnectGuid}_is1" ) ) {
+                return uninstallKey != null;
+            }
         }
 
         private static string GetServiceVersion() {
@@ -31,12 +34,18 @@ namespace Pelmerel.Connect.Product.Installer {
         }
 
         private static string GetServiceVersion( RegistryKey baseKey ) {
-            return baseKey.OpenSubKey( $"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{ConnectGuid}_is1" )?.GetValue( "DisplayVersion" ).ToString();
+            using ( baseKey )
+            using ( RegistryKey uninstallKey = baseKey.OpenSubKey( $"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{ConnectGuid}_is1" ) ) {
+                return uninstallKey?.GetValue( "DisplayVersion" )?.ToString();
+            }
         }
 
         private static bool DeepLinkExists() {
             // Get the path of the installed service    
-            var path = Registry.ClassesRoot.OpenSubKey(@"com.pelmerel.connect\shell\open\command")?.GetValue("") as string;
+            string path;
+            using ( RegistryKey commandKey = Registry.ClassesRoot.OpenSubKey(@"com.pelmerel.connect\shell\open\command") ) {
+                path = commandKey?.GetValue("") as string;
+            }
 
             if ( path == null ) {
                 return false;

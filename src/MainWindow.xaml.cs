@@ -28,8 +28,11 @@ namespace Pelmerel.Connect.Product.Installer
 			AnalyticsClient.Current.BeginScreenView("installer.start");
 			AnalyticsClient.Current.AddEvent("installer.initialized");
 
-			// Start if already installed
-			ProcessWithConnectIfInstalled(_setupConfig);
+			// Start if already installed; the shutdown only takes effect later, so stop building the window
+			if (ProcessWithConnectIfInstalled(_setupConfig))
+			{
+				return;
+			}
 
 			// Configure localization
 			_localizationService =
@@ -87,14 +90,14 @@ namespace Pelmerel.Connect.Product.Installer
 
 		/// <summary>
 		/// When the companion app is installed and current, this starts the product through it and
-		/// shuts the application down; otherwise it only records why and returns.
+		/// shuts the application down and returns true; otherwise it only records why and returns false.
 		/// </summary>
-		private static void ProcessWithConnectIfInstalled(SetupConfig setupConfig)
+		private static bool ProcessWithConnectIfInstalled(SetupConfig setupConfig)
 		{
 			if (ConnectUtility.IsConnectInstalled == false)
 			{
 				AnalyticsClient.Current.AddEvent("installer.connectNotInstalled");
-				return;
+				return false;
 			}
 
 			AnalyticsClient.Current.AddEvent("installer.connectAlreadyInstalled");
@@ -104,7 +107,7 @@ namespace Pelmerel.Connect.Product.Installer
 			if (ConnectUtility.IsClientOutdated(setupConfig))
 			{
 				AnalyticsClient.Current.AddEvent("installer.connectVersionOutdated");
-				return;
+				return false;
 			}
 
 			AnalyticsClient.Current.BeginScreenView("installer.end");
@@ -115,6 +118,7 @@ namespace Pelmerel.Connect.Product.Installer
 
 			// Stop the setup so the user don't see the setup, because this setup is done
 			Application.Current.Shutdown();
+			return true;
 		}
 
 		private object GetMainControl()
