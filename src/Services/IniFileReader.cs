@@ -33,24 +33,24 @@ namespace Pelmerel.Connect.Product.Installer.Services
 		{
 			var result = new Dictionary<string, string>();
 			var current = string.Empty;
-			var line = 0;
+			var lineNumber = 0;
 
 			while (true)
 			{
-				var line2 = input.ReadLine();
-				if (line2 == null) break;
+				var line = input.ReadLine();
+				if (line == null) break;
 
-				if (string.IsNullOrWhiteSpace(line2)) continue;
+				if (string.IsNullOrWhiteSpace(line)) continue;
 
 				// The counter skips blank lines, so the number in the error message counts only
 				// non-blank lines.
-				line++;
+				lineNumber++;
 
-				if (line2.StartsWith(";") || line2.StartsWith("#")) continue;
+				if (line.StartsWith(";") || line.StartsWith("#")) continue;
 
-				if (line2.StartsWith("["))
+				if (line.StartsWith("["))
 				{
-					current = line2
+					current = line
 						.Replace("[", "")
 						.Replace("]", "")
 						.Trim();
@@ -61,10 +61,10 @@ namespace Pelmerel.Connect.Product.Installer.Services
 				}
 				else
 				{
-					var split = line2.Split('=');
+					var split = line.Split('=');
 					if (split.Length > 2)
 					{
-						throw new System.Exception($"Too many '=' found in line {line}");
+						throw new System.Exception($"Too many '=' found in line {lineNumber}");
 					}
 
 					// We need to lower all
