@@ -10,13 +10,13 @@ namespace Pelmerel.Connect.Product.Installer {
         }
 
         public static void StartProduct( SetupConfig setupConfig, Key key ) {
-            string queryParams = TryCreateQuery(setupConfig, key);
+            string queryParams = CreateQuery(setupConfig, key);
 
             ExecuteDeepLink( $"{BaseUrl}start/{setupConfig.ProductId}{queryParams}" );
 
         }
 
-        private static string TryCreateQuery( SetupConfig setupConfig, Key key ) {
+        private static string CreateQuery( SetupConfig setupConfig, Key key ) {
             var queryBuilder = new StringBuilder( "?referer=com.pelmerel.connect%3A%2F%2Finstaller" );
 
             if ( !string.IsNullOrWhiteSpace( setupConfig.ProductEdition ) ) {
