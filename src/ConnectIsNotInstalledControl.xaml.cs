@@ -19,7 +19,7 @@ namespace Pelmerel.Connect.Product.Installer
     {
         private readonly SetupConfig _setupConfig;
         private readonly Key _key;
-        private readonly string _language = (CultureInfo.CurrentCulture.IetfLanguageTag.ToLower()).Replace("-", "_");
+        private readonly string _language = CultureInfo.CurrentCulture.IetfLanguageTag.ToLower().Replace("-", "_");
         private string _setupFileName = string.Empty;
 
         public ConnectIsNotInstalledControl(SetupConfig setupConfig, Key key, ILocalizationService localizationService)
@@ -74,16 +74,16 @@ namespace Pelmerel.Connect.Product.Installer
                         using ( Stream streamToReadFrom = await response.Content.ReadAsStreamAsync() ) {
                             var buffer = new byte[81920];
                             int totalBytesReceived = 0;
-                            int cnt;
-                            while ( ( cnt = await streamToReadFrom.ReadAsync( buffer, 0, 81920 ) ) > 0 ) {
-                                totalBytesReceived += cnt;
+                            int bytesRead;
+                            while ( ( bytesRead = await streamToReadFrom.ReadAsync( buffer, 0, buffer.Length ) ) > 0 ) {
+                                totalBytesReceived += bytesRead;
                                 var progressValue = (int)( totalBytesReceived * 1d * DownloadProgress.ActualWidth / contentLength );
 
                                 if ( contentLength > 0 && Math.Abs(DownloadProgress.Value - progressValue) > 1) {
                                     DownloadProgress.Value = progressValue;
                                 }
 
-                                await streamToWriteTo.WriteAsync( buffer, 0, cnt );
+                                await streamToWriteTo.WriteAsync( buffer, 0, bytesRead );
                             }
 
                             await streamToWriteTo.FlushAsync();
