@@ -52,14 +52,12 @@ namespace Pelmerel.Connect.Product.Installer.Features.Analytics
 		/// </summary>
 		private static void ValueToJson(StringBuilder stringBuilder, object obj)
 		{
-			if (obj is Platform)
+			if (obj is Platform platform)
 			{
-				var platform = (Platform) obj;
-				StringToJson(stringBuilder, platform.ToString().ToLower() ?? "");
+				StringToJson(stringBuilder, platform.ToString().ToLower());
 			}
-			else if (obj is DateTime)
+			else if (obj is DateTime dt)
 			{
-				var dt = (DateTime) obj;
 				// UTC times keep milliseconds and a "Z" suffix; other kinds are written without
 				// milliseconds or offset.
 				StringToJson(stringBuilder,
@@ -69,13 +67,13 @@ namespace Pelmerel.Connect.Product.Installer.Features.Analytics
 			{
 				StringToJson(stringBuilder, obj.ToString());
 			}
-			else if (obj is IList)
+			else if (obj is IList list)
 			{
-				ListToJson(stringBuilder, (IList) obj);
+				ListToJson(stringBuilder, list);
 			}
-			else if (obj is IDictionary<string, object>)
+			else if (obj is IDictionary<string, object> dict)
 			{
-				DictionaryToJson(stringBuilder, (IDictionary<string, object>) obj);
+				DictionaryToJson(stringBuilder, dict);
 			}
 			else
 			{
@@ -89,7 +87,7 @@ namespace Pelmerel.Connect.Product.Installer.Features.Analytics
 		{
 			stringBuilder.Append("{");
 
-			var list = dict.Select(kv => new KeyValuePair<string, object>(kv.Key, kv.Value)).ToList();
+			var list = dict.ToList();
 			for (int i = 0; i < list.Count; i++)
 			{
 				var kv = list[i];
@@ -171,7 +169,6 @@ namespace Pelmerel.Connect.Product.Installer.Features.Analytics
 				return string.Empty;
 			}
 
-			int len = value.Length;
 			StringBuilder sb = new StringBuilder();
 
 			if (addDoubleQuotes)
@@ -179,7 +176,7 @@ namespace Pelmerel.Connect.Product.Installer.Features.Analytics
 				sb.Append('"');
 			}
 
-			for (int i = 0; i < len; i += 1)
+			for (int i = 0; i < value.Length; i += 1)
 			{
 				char c = value[i];
 				switch (c)
